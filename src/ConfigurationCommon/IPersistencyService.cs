@@ -1,0 +1,6 @@
+namespace Vector.HardwareConfigurator.ConfigurationCommon
+{
+    public interface IPersistencyService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public enum ConnectorType
+    {
+        TX,
+        FX,
+        FTx
+    }
+}

@@ -1,0 +1,6 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public abstract class FilterOperatorBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public enum MDIType
+    {
+        AutoCrossing,
+        MDI,
+        MDIX
+    }
+}

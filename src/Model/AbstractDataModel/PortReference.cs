@@ -1,0 +1,7 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public class PortReference
+    {
+        public string PortRef { get; set; }
+    }
+}

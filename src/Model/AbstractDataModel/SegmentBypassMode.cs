@@ -1,0 +1,10 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public enum SegmentBypassMode
+    {
+        No,
+        ForwardActive,
+        ReverseActive,
+        ReverseAuto
+    }
+}

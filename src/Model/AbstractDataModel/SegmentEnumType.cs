@@ -1,0 +1,8 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public enum SegmentEnumType
+    {
+        Switch,
+        Link
+    }
+}

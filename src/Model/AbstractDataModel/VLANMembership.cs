@@ -1,0 +1,7 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public class VLANMembership
+    {
+        public string VLANRef { get; set; }
+    }
+}

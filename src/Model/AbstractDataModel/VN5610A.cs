@@ -1,0 +1,6 @@
+namespace Vector.HardwareConfigurator.Model.AbstractDataModel
+{
+    public class VN5610A : VectorInterfaceConfiguration
+    {
+    }
+}

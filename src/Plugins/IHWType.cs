@@ -1,0 +1,8 @@
+namespace Vector.HardwareConfigurator.Plugins
+{
+    public interface IHWType
+    {
+        string HWName { get; }
+        uint HWType { get; }
+    }
+}

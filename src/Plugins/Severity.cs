@@ -1,0 +1,9 @@
+namespace Vector.HardwareConfigurator.Plugins
+{
+    public enum Severity
+    {
+        INFO,
+        WARNING,
+        ERROR
+    }
+}
