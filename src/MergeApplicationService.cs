@@ -1,4 +1,3 @@
-using Vector.HardwareConfigurator.Migration.CANPRO500;
 using Vector.HardwareConfigurator.Model.AbstractDataModel;
 using Vector.HardwareConfigurator.Model.Utils;
 using Vector.HardwareConfigurator.Plugins;

@@ -63,7 +63,7 @@ namespace Vector.HardwareConfigurator.Migration
                                                                     .SelectMany(s => s.Devices);
 
         public bool HasIssues => mIssues.Any();
-        public bool HasErrors => mIssues.Any(issue => issue.Severity.Equals(Plugins.Severity.Error));
+        public bool HasErrors => mIssues.Any(issue => issue.Severity.Equals(Plugins.Severity.ERROR));
 
         /// <summary>
         /// Throws if the configuration holds no application channel, because First is used.
