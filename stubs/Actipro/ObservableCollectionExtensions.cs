@@ -1,0 +1,17 @@
+// Stand-in for the collection extensions of the wizard control library (see README).
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace ActiproSoftware.Windows.Extensions
+{
+    public static class ObservableCollectionExtensions
+    {
+        public static void AddRange<T>(this ObservableCollection<T> collection, IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                collection.Add(item);
+            }
+        }
+    }
+}
