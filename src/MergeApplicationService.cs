@@ -147,7 +147,7 @@ namespace Vector.HardwareConfigurator.Migration
                 string appName = vectorToolSegment.ApplicationChannels.First().ApplicationName;
                 string appChannelNumber = vectorToolSegment.ApplicationChannels.First().ChannelNumber;
 
-                var device = devicesList.DefaultIfEmpty(null).FirstOrDefault(d => 
+                var device = devicesList.FirstOrDefault(d => 
                     d.HardwareConfig.AbstractEthernetConfigurations.Any(a => 
                     a.Segments.Any(s =>
                     s.ApplicationChannels.Any(ac =>
