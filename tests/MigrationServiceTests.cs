@@ -99,10 +99,10 @@ namespace MigrationWizard.Tests
         {
             var devices = Migrate("features.vaset");
 
-            Assert.Equal("Ethernet1: Link1(1,2)[Eth1] | Ethernet2: Switch3(3) Switch4(4) | Ethernet3: Link3(5,6)[Eth3]",
+            Assert.Equal("Ethernet1: Link1(1,2)[Eth1] | Ethernet2: Switch3(3)[Eth2] Switch4(4) | Ethernet3: Link3(5,6)[Eth3]",
                 Describe(devices[0]).Split(new[] { " | " }, StringSplitOptions.None).Take(3).Aggregate((a, b) => a + " | " + b));
             Assert.Equal(new[] { "Link3" }, Segments(devices[0]).Where(s => s.LinkTransparency).Select(s => s.Name));
-            Assert.Equal(new[] { "Switch5" }, Segments(devices[1]).Where(s => s.LinkTransparency).Select(s => s.Name));
+            Assert.Equal(new[] { "Switch" }, Segments(devices[1]).Where(s => s.LinkTransparency).Select(s => s.Name));
         }
 
         [Fact]
@@ -160,8 +160,8 @@ namespace MigrationWizard.Tests
         public void Vlans_InSimulationMode_AreAssignedImplicitlyAndExplicitly()
         {
             var devices = Migrate("features.vaset");
-            var ports = Segments(devices[2]).Single().Ports;
-            var vlans = devices[2].HardwareConfig.AbstractEthernetConfigurations.Single().VLANs;
+            var ports = Segments(devices[1]).Single().Ports;
+            var vlans = devices[1].HardwareConfig.AbstractEthernetConfigurations.Single().VLANs;
 
             Assert.Equal(new[] { "Body_Net 10", "Diag 20" }, vlans.Select(v => v.Name + " " + v.VLANId));
             string body = vlans[0].UniqueId, diag = vlans[1].UniqueId;
@@ -171,8 +171,8 @@ namespace MigrationWizard.Tests
             Assert.Equal(new[] { true, false }, ports.Take(2).Select(p => p.EgressVLANConfiguration?.EgressUntagCount == 1 && p.EgressVLANConfiguration.EgressUntag));
 
             // Outside simulation mode the VLAN configuration is skipped.
-            Assert.All(Segments(devices[3]).SelectMany(s => s.Ports), p => Assert.Null(p.IngressVLANConfiguration));
-            Assert.All(devices[3].HardwareConfig.AbstractEthernetConfigurations, n => Assert.Empty(n.VLANs));
+            Assert.All(Segments(devices[2]).SelectMany(s => s.Ports), p => Assert.Null(p.IngressVLANConfiguration));
+            Assert.All(devices[2].HardwareConfig.AbstractEthernetConfigurations, n => Assert.Empty(n.VLANs));
         }
 
         [Fact]
