@@ -27,7 +27,7 @@ namespace Vector.HardwareConfigurator.Migration
 
         public new bool ContainsKey(TKey key)
         {
-            return Keys.Contains(key);
+            return Keys.Any(k => k.Equals(key));
         }
     }
 }
