@@ -51,7 +51,7 @@ namespace MigrationWizard.Tests
             Assert.Empty(merged.Issues);
 
             // VN5610: a link splits into a second network; a link that stays is an error.
-            var vn5610 = new MigrationService(new Host.PluginApiService()).Migrate(Path.Combine("Data", "1234-5678", "Backupv2", "vn5610.vaset")).ToList();
+            var vn5610 = Migrate(Path.Combine("1234-5678", "Backupv2", "vn5610.vaset"));
             var merged5610 = new MergeApplicationService().Merge(Tool(("Eth1", SegmentBypassMode.ReverseActive), ("Eth3", SegmentBypassMode.ForwardActive), ("Eth4", SegmentBypassMode.No)), vn5610).ToList();
 
             Assert.Equal("A: Link(1,2)[Eth1,Eth2]", Describe(merged5610[0]));

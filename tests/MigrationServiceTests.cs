@@ -85,7 +85,7 @@ namespace MigrationWizard.Tests
         [Fact]
         public void Vn5610_SplitsItsSwitchesIntoTwoNetworks_UnlessBypassOnChannel1MergesThemIntoALink()
         {
-            var devices = new MigrationService(new PluginApiService()).Migrate(Path.Combine("Data", "1234-5678", "Backupv2", "vn5610.vaset")).ToList();
+            var devices = Migrate(Path.Combine("1234-5678", "Backupv2", "vn5610.vaset"));
 
             Assert.Equal("Ethernet1: Switch1(1)[Eth1] | Ethernet2: Switch2(2)[Eth2]", Describe(devices[0]));
             Assert.Equal("Ethernet1: Link1(1,2)[Eth3,Eth4]", Describe(devices[1]));
