@@ -85,9 +85,7 @@ namespace Vector.HardwareConfigurator.Migration
             }
 
             mVasetPath = deviceVasetPath;
-            // This is the file's creation time, not its last write time, even though the field is
-            // named for the last write.
-            mVasetLastWrite = File.GetCreationTime(deviceVasetPath);
+            mVasetLastWrite = File.GetLastWriteTime(deviceVasetPath);
             return MigrateFromFullText(File.ReadAllText(deviceVasetPath), File.ReadAllText(appSettingsVasetPath), isStandaloneMigration);
         }
 
@@ -1076,11 +1074,11 @@ namespace Vector.HardwareConfigurator.Migration
 
                 mirrorUplink.EthChannelRef = portOrEthChannelRef;
 
-                // Source Channel values are compared with 1-based port indices as they stand,
-                // without the +1 applied to the target channel. Sources without a migrated port
+                // Source Channel values are 0-based like the target channel, so they get the same
+                // +1 before they are compared with port indices. Sources without a migrated port
                 // are dropped from the filter.
                 var sourceChannelIndices = portElement.Descendants("Sources").Select(
-                    s => int.Parse(s.Descendants("Channel").First().Value));
+                    s => int.Parse(s.Descendants("Channel").First().Value) + 1);
 
                 var filterEntries = mChannelIndexToPortDict.Where(pair => sourceChannelIndices.Contains(pair.Key))
                     .Select(

@@ -150,7 +150,8 @@ namespace MigrationWizard.Tests
             Assert.Equal(ports[0].UniqueId, mirrors[0].EthChannelRef);
             var filter = mirrors[0].Filters.Single();
             Assert.True(filter.PassFilter);
-            Assert.Equal(new[] { ports[1].UniqueId, ports[2].UniqueId }, ((Or)filter.FilterOperators.Single()).Ports.Select(p => p.PortRef));
+            // Sources are 0-based like the target; source 12 is no port and is dropped.
+            Assert.Equal(new[] { ports[2].UniqueId, ports[3].UniqueId, ports[7].UniqueId }, ((Or)filter.FilterOperators.Single()).Ports.Select(p => p.PortRef));
             var target = Channels(device).Single(ch => ch.UniqueID == mirrors[1].EthChannelRef);
             Assert.Equal(12, target.PhysicalPortNumber);
             Assert.Null(target.PortRef);
