@@ -80,8 +80,10 @@ namespace Vector.HardwareConfigurator.Migration
       set
       {
         HardwareConfig.VectorInterfaceConfigurations.First().SerialNumber = value;
-        // DisplayName embeds the serial number, so it is refreshed whenever the serial changes.
+        // These names embed the serial number, so they are refreshed whenever the serial changes.
+        RaisePropertyChanged("SerialNumberDisplay");
         RaisePropertyChanged("DisplayName");
+        RaisePropertyChanged("DisplayNameOrigin");
       }
     }
     public List<Error> Issues { get; set; } = new List<Error>();
