@@ -262,6 +262,8 @@ namespace Vector.HardwareConfigurator.Migration
             network.Segments.Clear();
             network.Segments.Add(switch1);
             network2.Segments.Add(switch2);
+            // The new network counts as used, so it is kept even when no tool segment serves it.
+            AddUsedNetwork(device, network2);
         }
 
         private void MergeSwitchesVn5610(MigrationDevice device)

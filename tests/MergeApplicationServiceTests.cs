@@ -58,6 +58,9 @@ namespace MigrationWizard.Tests
             Assert.StartsWith("Error: VN5610(A) with active bypass", Assert.Single(merged5610[0].Issues, i => i.Severity == Severity.ERROR).ErrorText);
             Assert.Equal("B: Switch1(1)[Eth3] | C: Switch2(2)[Eth4]", Describe(merged5610[1]));
             Assert.Empty(merged5610[1].Issues);
+            // The new network is kept when no tool segment serves its channel.
+            Assert.Equal("A: Switch1(1)[Eth3] | Split: Switch2(2)[Eth4]",
+                Describe(new MergeApplicationService().Merge(Tool(("Eth3", SegmentBypassMode.ForwardActive)), vn5610.Skip(1)).Single()));
         }
 
         [Fact]
