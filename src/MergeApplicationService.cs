@@ -468,9 +468,9 @@ namespace Vector.HardwareConfigurator.Migration
                     {
                         interfaceCfg.Uplinks.Add(new VectorEthernetUplink());
                     }
-                    filters = vectorToolInterfaceCfg.Uplinks.OfType<VectorEthernetUplink>().First().Filters;
-                    // The device's uplink is given the tool's filter list object itself, so the
-                    // edits below change both configurations.
+                    filters = CopyFilters(vectorToolInterfaceCfg.Uplinks.OfType<VectorEthernetUplink>().First().Filters);
+                    // The device's uplink is given its own copy of the tool's filters, so the edits
+                    // below change neither the tool configuration nor other merged networks.
                     interfaceCfg.Uplinks.OfType<VectorEthernetUplink>().First().Filters = filters;
                 }
                 else
@@ -483,7 +483,7 @@ namespace Vector.HardwareConfigurator.Migration
                     {
                         interfaceCfg.Uplinks.Add(new USBUplink());
                     }
-                    filters = vectorToolInterfaceCfg.Uplinks.OfType<USBUplink>().First().Filters;
+                    filters = CopyFilters(vectorToolInterfaceCfg.Uplinks.OfType<USBUplink>().First().Filters);
                     interfaceCfg.Uplinks.OfType<USBUplink>().First().Filters = filters;
                 }
 
@@ -504,6 +504,17 @@ namespace Vector.HardwareConfigurator.Migration
                 }
                 device.Issues.Add(new Plugins.Error(Severity.WARNING, "Due to changes to the filter concept the filters are migrated in a functionally disabled state. Additionally it is possible that the device configuration cannot be applied because the filter rules are too complex. Please refer to the help pages of the Contoso Ethernet Device Configurator to learn more about the filter concept."));
             }
+        }
+
+        private static List<And> CopyFilters(IEnumerable<And> filters)
+        {
+            return filters.Select(and => new And
+            {
+                PassFilter = and.PassFilter,
+                FilterOperators = and.FilterOperators.Select(op => op is Or orOperator
+                    ? new Or { Ports = orOperator.Ports.Select(p => new PortReference { PortRef = p.PortRef }).ToList() }
+                    : op).ToList()
+            }).ToList();
         }
 
         private void AddUsedNetwork(MigrationDevice device, AbstractEthernetConfiguration network)

@@ -90,6 +90,28 @@ namespace MigrationWizard.Tests
             Assert.StartsWith("The Contoso Tool Configuration describes more port configurations than ports on A.", excess.Issues[0].ErrorText);
         }
 
+        [Fact]
+        public void FilterRules_OfOneToolInterface_AreCopiedForEachMatchedDevice()
+        {
+            var measurement = Path.Combine("backups", "measurement.vaset");
+            var devices = Migrate(measurement).Concat(Migrate(measurement)).ToList();
+            Segments(devices[1]).SelectMany(s => s.ApplicationChannels).Single(ac => ac.ChannelNumber == "Eth1").ChannelNumber = "Eth3";
+            var tool = Serialization.Deserialize(File.ReadAllBytes(Path.Combine("Data", "tool.xml")), false);
+            tool.Configurations.Add(new AbstractEthernetConfiguration
+            {
+                NetworkName = "Chassis",
+                Segments = { new Segment { Ports = { new Port { UniqueId = "ToolPort2" } }, ApplicationChannels = { new ApplicationChannel { ApplicationName = "Bench", ChannelNumber = "Eth3" } } } }
+            });
+            var before = Xml(tool);
+
+            var merged = new MergeApplicationService().Merge(tool, devices).ToList();
+
+            Assert.Equal(new[] { "Powertrain", "Chassis" }, merged.Select(d => d.HardwareConfig.AbstractEthernetConfigurations.Single().NetworkName));
+            Assert.All(merged, d => Assert.Equal(Segments(d).SelectMany(s => s.Ports).Select(p => p.UniqueId),
+                d.HardwareConfig.VectorInterfaceConfigurations.Single().Uplinks.OfType<USBUplink>().Single().Filters.Single().FilterOperators.OfType<Or>().Single().Ports.Select(p => p.PortRef)));
+            Assert.Equal(before, Xml(tool));
+        }
+
         /// <summary>
         /// A tool configuration of one network a segment, named A, B, C..., each serving one channel.
         /// </summary>
