@@ -59,8 +59,9 @@ namespace Vector.HardwareConfigurator.Migration
             VectorInterfaceConfiguration vnInterfaceCfg = mergedConfig.VectorInterfaceConfigurations.First();
 
             // This finds an Ethernet uplink whose first channel shares its physical port number
-            // with another channel. SingleOrDefault throws if more than one uplink matches.
-            var uplink = vnInterfaceCfg.Uplinks.OfType<VectorEthernetUplink>().SingleOrDefault(up => vnInterfaceCfg.EthernetConfiguration.EthChannels.Count(ch => ch.PhysicalPortNumber == up.EthChannels.First().PhysicalPortNumber) > 1);
+            // with another channel; an uplink without channels never matches. SingleOrDefault
+            // throws if more than one uplink matches.
+            var uplink = vnInterfaceCfg.Uplinks.OfType<VectorEthernetUplink>().SingleOrDefault(up => vnInterfaceCfg.EthernetConfiguration.EthChannels.Count(ch => ch.PhysicalPortNumber == up.EthChannels.FirstOrDefault()?.PhysicalPortNumber) > 1);
             if (uplink == null)
             {
                 return;

@@ -91,7 +91,7 @@ namespace MigrationWizard.Tests
         }
 
         [Fact]
-        public void FilterRules_OfOneToolInterface_AreCopiedForEachMatchedDevice()
+        public void FilterRules_OfOneToolInterface_AreCopiedForEachMatchedDevice_AndAMissingHostUplinkIsNoDuplicate()
         {
             var measurement = Path.Combine("backups", "measurement.vaset");
             var devices = Migrate(measurement).Concat(Migrate(measurement)).ToList();
@@ -110,6 +110,12 @@ namespace MigrationWizard.Tests
             Assert.All(merged, d => Assert.Equal(Segments(d).SelectMany(s => s.Ports).Select(p => p.UniqueId),
                 d.HardwareConfig.VectorInterfaceConfigurations.Single().Uplinks.OfType<USBUplink>().Single().Filters.Single().FilterOperators.OfType<Or>().Single().Ports.Select(p => p.PortRef)));
             Assert.Equal(before, Xml(tool));
+
+            // A VT6306 without an Ethernet uplink is given an empty one while its filters are merged.
+            var vt6306 = Migrate("vt6306.vaset");
+            vt6306[0].HardwareConfig.VectorInterfaceConfigurations.Single().Uplinks.Clear();
+            var host = new MergeApplicationService().Merge(tool, vt6306).Single().HardwareConfig.VectorInterfaceConfigurations.Single().Uplinks.OfType<VectorEthernetUplink>().Single();
+            Assert.Empty(host.EthChannels);
         }
 
         /// <summary>
