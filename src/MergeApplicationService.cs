@@ -119,13 +119,14 @@ namespace Vector.HardwareConfigurator.Migration
             foreach (var interfaceCfg in hardwareConfiguration.VectorInterfaceConfigurations)
             {
                 interfaceCfg.EthernetConfiguration.EthChannels.RemoveAll(ch => {
-                    // A channel is kept if it still has a port, or if an Ethernet uplink on the
-                    // first interface configuration refers to it.
+                    // A channel is kept if it still has a port, or if an Ethernet or mirror uplink on
+                    // the first interface configuration refers to it.
                     return (hardwareConfiguration.GetPortByRef(ch.PortRef) == null)
                            && (!hardwareConfiguration.VectorInterfaceConfigurations.First().Uplinks.Any(u =>
                            {
                                var vnUplink = u as VectorEthernetUplink;
-                               return vnUplink != null && vnUplink.EthChannelRefs == ch.UniqueID;
+                               return vnUplink != null && vnUplink.EthChannelRefs == ch.UniqueID
+                                      || u is MirrorUplink mirror && mirror.EthChannelRef == ch.UniqueID;
                            }));
                 });
                 foreach (var portReference in interfaceCfg.Uplinks.SelectMany(u => u.Filters).SelectMany(f => f.FilterOperators.OfType<Or>()))

@@ -81,6 +81,9 @@ namespace MigrationWizard.Tests
             Assert.Equal(Severity.INFO, merged[1].Issues.Single().Severity);
             Assert.StartsWith("Too many ports have been configured. Removing port(s) 7, 8.", merged[1].Issues[0].ErrorText);
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Channels(merged[1]).Where(ch => ch.PortRef != null).Select(ch => ch.PhysicalPortNumber));
+            // The channel of a monitor target that is no port stays for its mirror uplink.
+            var mirror = merged[1].HardwareConfig.VectorInterfaceConfigurations.Single().Uplinks.OfType<MirrorUplink>().Last();
+            Assert.Equal(12, Channels(merged[1]).Single(ch => ch.UniqueID == mirror.EthChannelRef).PhysicalPortNumber);
 
             tool.AbstractEthernetConfigurations.Single().Segments[0].Ports.AddRange(new[] { "ToolPort1", "ToolPort2", "ToolPort3" }.Select(id => new Port { UniqueId = id }));
             tool.Configurations.Add(new VN5640 { EthernetConfiguration = { EthChannels = { new EthChannel { PortRef = "ToolPort1" } } } });
