@@ -98,6 +98,7 @@ namespace MigrationWizard.Tests
         {
             var measurement = Path.Combine("backups", "measurement.vaset");
             var devices = Migrate(measurement).Concat(Migrate(measurement)).ToList();
+            // The second copy serves Eth3, which a second network on the same tool interface asks for.
             Segments(devices[1]).SelectMany(s => s.ApplicationChannels).Single(ac => ac.ChannelNumber == "Eth1").ChannelNumber = "Eth3";
             var tool = Serialization.Deserialize(File.ReadAllBytes(Path.Combine("Data", "tool.xml")), false);
             tool.Configurations.Add(new AbstractEthernetConfiguration
