@@ -71,18 +71,18 @@ namespace Vector.HardwareConfigurator.Migration
 
         private void ReducePorts(MigrationDevice device)
         {
-            var dev = device.HardwareConfig;
-            if (!HasTooManyPorts(dev))
+            var hardwareConfiguration = device.HardwareConfig;
+            if (!HasTooManyPorts(hardwareConfiguration))
             {
                 return;
             }
             // Any segment with more than two ports lowers the message to INFO. Otherwise a trimmed
             // port is reported as a WARNING.
-            var severity = dev.AbstractEthernetConfigurations.Any(a => a.Segments.Any(s => s.Ports.Count > 2)) ? Severity.INFO : Severity.WARNING;
+            var severity = hardwareConfiguration.AbstractEthernetConfigurations.Any(a => a.Segments.Any(s => s.Ports.Count > 2)) ? Severity.INFO : Severity.WARNING;
             // This lists the removed physical port numbers in ascending order, joined by commas.
             // Aggregate throws on an empty sequence, so this line relies on HasTooManyPorts having
             // been true, which means at least one port gets trimmed.
-            string removedPorts = TrimPorts(dev).OrderBy(i => i).Select(i => i.ToString()).Aggregate((a, b) => a + ", " + b);
+            string removedPorts = TrimPorts(hardwareConfiguration).OrderBy(i => i).Select(i => i.ToString()).Aggregate((a, b) => a + ", " + b);
             string message = string.Format("Too many ports have been configured. Removing port(s) {0}. " +
                                             "\n\nIn network based mode the VN5640 only supports 12 ports for analysis, simulation and test. " +
                                             "\nThese 12 ports can be freely chosen from the existing 16 ports. " +
@@ -129,11 +129,11 @@ namespace Vector.HardwareConfigurator.Migration
                                       || u is MirrorUplink mirror && mirror.EthChannelRef == ch.UniqueID;
                            }));
                 });
-                foreach (var portReference in interfaceCfg.Uplinks.SelectMany(u => u.Filters).SelectMany(f => f.FilterOperators.OfType<Or>()))
+                foreach (var orOperator in interfaceCfg.Uplinks.SelectMany(u => u.Filters).SelectMany(f => f.FilterOperators.OfType<Or>()))
                 {
                     // Filter port references that point to removed ports are dropped, so filters
                     // never name a port that no longer exists.
-                    portReference.Ports.RemoveAll(fp => hardwareConfiguration.GetPortByRef(fp.PortRef) == null);
+                    orOperator.Ports.RemoveAll(fp => hardwareConfiguration.GetPortByRef(fp.PortRef) == null);
                 }
             }
         }
