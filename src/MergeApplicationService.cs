@@ -110,10 +110,9 @@ namespace Vector.HardwareConfigurator.Migration
         private void CleanupSegmentReferences(HardwareConfiguration hardwareConfiguration)
         {
             hardwareConfiguration.Configurations.RemoveAll(c => {
-                var cfg = c as AbstractEthernetConfiguration;
                 // Only Ethernet configurations without segments are removed. Other configuration
                 // kinds are always kept.
-                return cfg != null && !cfg.Segments.Any();
+                return c is AbstractEthernetConfiguration cfg && !cfg.Segments.Any();
             });
 
             foreach (var interfaceCfg in hardwareConfiguration.VectorInterfaceConfigurations)
@@ -124,8 +123,7 @@ namespace Vector.HardwareConfigurator.Migration
                     return (hardwareConfiguration.GetPortByRef(ch.PortRef) == null)
                            && (!hardwareConfiguration.VectorInterfaceConfigurations.First().Uplinks.Any(u =>
                            {
-                               var vnUplink = u as VectorEthernetUplink;
-                               return vnUplink != null && vnUplink.EthChannelRefs == ch.UniqueID
+                               return u is VectorEthernetUplink vnUplink && vnUplink.EthChannelRefs == ch.UniqueID
                                       || u is MirrorUplink mirror && mirror.EthChannelRef == ch.UniqueID;
                            }));
                 });
@@ -410,8 +408,7 @@ namespace Vector.HardwareConfigurator.Migration
         {
             // The network name is taken from the tool network that contains this segment. It is
             // matched by reference.
-            string name = vectorToolCfg.AbstractEthernetConfigurations.First(a => a.Segments.Any(s => s == vectorToolSegment)).NetworkName;
-            matchingNetwork.NetworkName = name;
+            matchingNetwork.NetworkName = vectorToolCfg.AbstractEthernetConfigurations.First(a => a.Segments.Any(s => s == vectorToolSegment)).NetworkName;
         }
 
         private void MergePhySettings(HardwareConfiguration vectorToolCfg, MigrationDevice device, Segment vectorToolSegment, AbstractEthernetConfiguration matchingNetwork)
@@ -500,7 +497,7 @@ namespace Vector.HardwareConfigurator.Migration
                     or.Ports.AddRange(ports.Select(p => new PortReference { PortRef = p.UniqueId }));
                 }
                 // The warning is added only when at least one filter was migrated.
-                if (!(filters.Any()))
+                if (!filters.Any())
                 {
                     return;
                 }
@@ -531,10 +528,9 @@ namespace Vector.HardwareConfigurator.Migration
         private bool HasTooManyPorts(HardwareConfiguration hardwareConfiguration)
         {
             VectorInterfaceConfiguration vni = hardwareConfiguration.VectorInterfaceConfigurations.First();
-            int maxChannelCount;
             // Only interface types whose class name is in the table are limited. Any other type
             // never counts as having too many ports.
-            return mHwTypeNameToMaxChannels.TryGetValue(vni.GetType().Name, out maxChannelCount) && hardwareConfiguration.AbstractEthernetConfigurations.SelectMany(a => a.Segments).SelectMany(s => s.Ports).Count() > maxChannelCount;
+            return mHwTypeNameToMaxChannels.TryGetValue(vni.GetType().Name, out var maxChannelCount) && hardwareConfiguration.AbstractEthernetConfigurations.SelectMany(a => a.Segments).SelectMany(s => s.Ports).Count() > maxChannelCount;
         }
 
         // returns all removed (trimmed) ports
