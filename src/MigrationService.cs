@@ -225,13 +225,11 @@ namespace Vector.HardwareConfigurator.Migration
             // parsing keeps its port number.
             ConfigureEthernetHost();
 
-            var result = new MigrationDevice(mHardwareConfiguration)
+            return new MigrationDevice(mHardwareConfiguration)
             {
                 VasetLastWrite = mVasetLastWrite,
                 VasetOperationMode = mVasetOperationMode
             };
-
-            return result;
         }
 
         private void ParseTypeAndIndex(XElement deviceConfigElement)
@@ -599,7 +597,7 @@ namespace Vector.HardwareConfigurator.Migration
 
         private string GenerateVlanGuid()
         {
-            return "VLAN" + Guid.NewGuid().ToString();
+            return "VLAN" + Guid.NewGuid();
         }
 
         private bool IsIxVariant(XElement channelConfigElement)
@@ -787,7 +785,7 @@ namespace Vector.HardwareConfigurator.Migration
                     case 3:
                         // Every accepted duplex value is migrated as full duplex, so the
                         // half-duplex branch of SetEthChannelSpeed is never reached from here.
-                        SetEthChannelSpeed(ref ethChannel, speed, true);
+                        SetEthChannelSpeed(ethChannel, speed, true);
                         break;
                     default:
                         throw new Exception("Unexpected Phy Duplex");
@@ -942,7 +940,7 @@ namespace Vector.HardwareConfigurator.Migration
                             {
                                 // The tag ID sets the ingress VLAN. A Tag element processed
                                 // afterwards may clear it again.
-                                var id = ushort.Parse(element.Descendants("TagID").First().Value);
+                                var id = ushort.Parse(tagId);
                                 var vlan = mVlanIdToVlan[id];
                                 port.IngressVLANConfiguration = new IngressVLANConfiguration { VLANRef = vlan.UniqueId };
 
@@ -1068,8 +1066,8 @@ namespace Vector.HardwareConfigurator.Migration
                 }
                 else
                 {
-                    var newEthChannel = GetEthChannel(channel) ?? AddUplinkEthChannel(channel);
-                    portOrEthChannelRef = newEthChannel.UniqueID;
+                    var ethChannel = GetEthChannel(channel) ?? AddUplinkEthChannel(channel);
+                    portOrEthChannelRef = ethChannel.UniqueID;
                 }
 
                 mirrorUplink.EthChannelRef = portOrEthChannelRef;
@@ -1168,7 +1166,7 @@ namespace Vector.HardwareConfigurator.Migration
             return mValuesWithoutQuotationMarks.Replace(text, m => "\"" + m.Value + "\"");
         }
 
-        private void SetEthChannelSpeed(ref EthChannel ethChannel, int phySpeed, bool isFullDuplex)
+        private void SetEthChannelSpeed(EthChannel ethChannel, int phySpeed, bool isFullDuplex)
         {
             // The default is auto-negotiation. Plain speeds only add a capability. Forced speeds
             // replace auto-negotiation with a fixed speed.
@@ -1246,12 +1244,12 @@ namespace Vector.HardwareConfigurator.Migration
         {
             // First throws if the port is in no network. Ports are always placed in a segment when
             // created, so this holds for ports from the lookup.
-            var hardwareConfiguration = AbstractEthCfgs.First(a => a.Segments.SelectMany(s => s.Ports).Any(p => p == port));
+            var network = AbstractEthCfgs.First(a => a.Segments.SelectMany(s => s.Ports).Any(p => p == port));
 
             // The check keeps each VLAN at most once per network when several ports reference it.
-            if (!hardwareConfiguration.VLANs.Contains(vlan))
+            if (!network.VLANs.Contains(vlan))
             {
-                hardwareConfiguration.VLANs.Add(vlan);
+                network.VLANs.Add(vlan);
             }
         }
 
@@ -1281,11 +1279,11 @@ namespace Vector.HardwareConfigurator.Migration
                 return;
             }
 
-            var new1gNetworkConfig = new AbstractEthernetConfiguration { NetworkName = "Ethernet2" };
-            mHardwareConfiguration.Configurations.Add(new1gNetworkConfig);
-            var segment = mHardwareConfiguration.AbstractEthernetConfigurations.First().Segments.ElementAt(1);
-            mHardwareConfiguration.AbstractEthernetConfigurations.First().Segments.Remove(segment);
-            new1gNetworkConfig.Segments.Add(segment);
+            var secondNetworkConfig = new AbstractEthernetConfiguration { NetworkName = "Ethernet2" };
+            mHardwareConfiguration.Configurations.Add(secondNetworkConfig);
+            var segment = networkConfig.Segments.ElementAt(1);
+            networkConfig.Segments.Remove(segment);
+            secondNetworkConfig.Segments.Add(segment);
         }
 
         private void ConfigureEthernetHost()
