@@ -91,8 +91,7 @@ namespace Vector.HardwareConfigurator.Migration
         /// </summary>
         public ChannelMapping ShallowCopy()
         {
-            var shallowCopy = (ChannelMapping) MemberwiseClone();
-            return shallowCopy;
+            return (ChannelMapping) MemberwiseClone();
         }
     }
 }

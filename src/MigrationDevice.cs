@@ -51,7 +51,7 @@ namespace Vector.HardwareConfigurator.Migration
       }
 
     }
-    public bool IsLegacyOperationMode => VasetOperationMode == "Direct Connection With TAP (legacy)";
+    public bool IsLegacyOperationMode => VasetOperationMode == MigrationService.LEGACY_OPERATION_MODE;
     public bool IsVn5610 => HardwareConfig.VectorInterfaceConfigurations.First().GetType().Name.StartsWith("VN5610");
     public bool IsVT6306 => HardwareConfig.VectorInterfaceConfigurations.First().GetType().Name.StartsWith("VT6306");
 
