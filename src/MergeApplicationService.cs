@@ -122,10 +122,8 @@ namespace Vector.HardwareConfigurator.Migration
                     // the first interface configuration refers to it.
                     return (hardwareConfiguration.GetPortByRef(ch.PortRef) == null)
                            && (!hardwareConfiguration.VectorInterfaceConfigurations.First().Uplinks.Any(u =>
-                           {
-                               return u is VectorEthernetUplink vnUplink && vnUplink.EthChannelRefs == ch.UniqueID
-                                      || u is MirrorUplink mirror && mirror.EthChannelRef == ch.UniqueID;
-                           }));
+                               u is VectorEthernetUplink vnUplink && vnUplink.EthChannelRefs == ch.UniqueID
+                               || u is MirrorUplink mirror && mirror.EthChannelRef == ch.UniqueID));
                 });
                 foreach (var orOperator in interfaceCfg.Uplinks.SelectMany(u => u.Filters).SelectMany(f => f.FilterOperators.OfType<Or>()))
                 {
